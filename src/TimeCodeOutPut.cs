@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using SAPStudio.AvsFilterNet;
 
+[assembly: ScriptFunction(typeof(SAPStudio.TimeCodeOutPut.TimeCodeOutPut), "TimeCodeOutPut", "csc+")]
+
 namespace SAPStudio.TimeCodeOutPut
 {
     public class TimeCodeOutPut : AvisynthFilter

@@ -1,7 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using SAPStudio.AvsFilterNet;
-using SAPStudio.TimeCodeOutPut;
 using Xunit;
 
 public class TimeCodeOutPutTests
@@ -12,9 +13,12 @@ public class TimeCodeOutPutTests
     static Clip Make(string name, int frames, int num, int den) =>
         new Clip(name, new VideoInfo { num_frames = frames, fps_numerator = num, fps_denominator = den });
 
-    // Builds the filter as the host does on TimeCodeOutPut(video, path, a, b).
-    AvisynthFilter Load(string path) =>
-        new TimeCodeOutPut(new AVSValue(new AVSValue(video), new AVSValue(path), new AVSValue(new AVSValue(a), new AVSValue(b))), env);
+    // Loads the filter through its registration, as the host does on TimeCodeOutPut(video, path, a, b).
+    AvisynthFilter Load(string path)
+    {
+        var reg = Assembly.Load("TimeCodeOutPut").GetCustomAttributes<ScriptFunctionAttribute>().Single(r => r.Name == "TimeCodeOutPut" && r.Arguments == "csc+");
+        return (AvisynthFilter)Activator.CreateInstance(reg.FilterType, new AVSValue(new AVSValue(video), new AVSValue(path), new AVSValue(new AVSValue(a), new AVSValue(b))), env);
+    }
 
     [Fact]
     public void WritesTimecodeFileAndSumsLengths()

@@ -3,6 +3,16 @@ using System;
 
 namespace SAPStudio.AvsFilterNet
 {
+    // Declares a filter to the host: its class, its name in scripts and its argument list.
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public class ScriptFunctionAttribute : Attribute
+    {
+        public readonly Type FilterType;
+        public readonly string Name, Arguments;
+
+        public ScriptFunctionAttribute(Type filterType, string name, string arguments) { FilterType = filterType; Name = name; Arguments = arguments; }
+    }
+
     public struct VideoInfo
     {
         public int num_frames, fps_numerator, fps_denominator;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using SAPStudio.AvsFilterNet;
 
 [assembly: ScriptFunction(typeof(SAPStudio.TimeCodeOutPut.TimeCodeOutPut), "TimeCodeOutPut", "csc+")]
@@ -30,7 +31,7 @@ namespace SAPStudio.TimeCodeOutPut
                 videos[i] = args[2][i].AsClip();
             }
 
-            TCFileOutPut();
+            TCFileOutPut(env);
         }
 
         protected override void Dispose(bool disposing)
@@ -47,13 +48,13 @@ namespace SAPStudio.TimeCodeOutPut
             base.Dispose(disposing);
         }
 
-        public void TCFileOutPut()
+        public void TCFileOutPut(ScriptEnvironment env)
         {
             VideoInfo vi = this.GetVideoInfo();
 
             // The "Assume" rate comes from the first argument's rate and covers frames outside any
             // listed range.
-            string tcInfo = "# timecode format v1" + Environment.NewLine + "Assume " + (vi.fps_numerator * 1.0 / vi.fps_denominator) + Environment.NewLine;
+            string tcInfo = "# timecode format v1" + Environment.NewLine + "Assume " + (vi.fps_numerator * 1.0 / vi.fps_denominator).ToString(CultureInfo.InvariantCulture) + Environment.NewLine;
 
             int i = 0, startFrame = 0;
             foreach (var video in videos)
@@ -64,7 +65,7 @@ namespace SAPStudio.TimeCodeOutPut
 
                 // Each timecode line gives an inclusive range, so the end is startFrame + numFrame
                 // - 1. A 100-frame clip at 0 gives "0,99,fps".
-                String temp = startFrame + "," + (startFrame + numFrame - 1) + "," + fps + Environment.NewLine;
+                String temp = startFrame + "," + (startFrame + numFrame - 1) + "," + fps.ToString(CultureInfo.InvariantCulture) + Environment.NewLine;
 
                 tcInfo += temp;
 
@@ -85,14 +86,15 @@ namespace SAPStudio.TimeCodeOutPut
 
             try
             {
-                FileStream file = new FileStream(tcfilepath, FileMode.Create, FileAccess.Write);            
+                using FileStream file = new FileStream(tcfilepath, FileMode.Create, FileAccess.Write);            
                 StreamWriter writer = new StreamWriter(file);
 
                 writer.Write(tcInfo);
                 writer.Close();
             }
-            catch (IOException)
-            {                                
+            catch (IOException e)
+            {
+                env.ThrowError("TimeCodeOutPut: " + e.Message);
             }
         }
 

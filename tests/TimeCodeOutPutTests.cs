@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using SAPStudio.AvsFilterNet;
@@ -23,6 +24,7 @@ public class TimeCodeOutPutTests
     [Fact]
     public void WritesTimecodeFileAndSumsLengths()
     {
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         string path = Path.GetTempFileName(), nl = Environment.NewLine;
         Assert.Equal(250, Load(path).GetVideoInfo().num_frames);
         Assert.Equal("# timecode format v1" + nl + "Assume 29.97002997002997" + nl + "0,99,23.976023976023978" + nl + "100,249,30" + nl, File.ReadAllText(path));
@@ -55,10 +57,9 @@ public class TimeCodeOutPutTests
     }
 
     [Fact]
-    public void UnwritablePathLeavesTheFilterWorking()
+    public void UnwritablePathIsReportedToTheHost()
     {
-        var filter = Load(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "out.tc"));
-        Assert.Equal(250, filter.GetVideoInfo().num_frames);
-        Assert.Equal(0, filter.GetFrame(100, env).Number);
+        var e = Assert.Throws<TargetInvocationException>(() => Load(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "out.tc")));
+        Assert.StartsWith("TimeCodeOutPut: ", e.InnerException.Message);
     }
 }

@@ -65,9 +65,7 @@ namespace SAPStudio.TimeCodeOutPut
 
                 // Each timecode line gives an inclusive range, so the end is startFrame + numFrame
                 // - 1. A 100-frame clip at 0 gives "0,99,fps".
-                String temp = startFrame + "," + (startFrame + numFrame - 1) + "," + fps.ToString(CultureInfo.InvariantCulture) + Environment.NewLine;
-
-                tcInfo += temp;
+                tcInfo += startFrame + "," + (startFrame + numFrame - 1) + "," + fps.ToString(CultureInfo.InvariantCulture) + Environment.NewLine;
 
                 startFrame += numFrame;
 
@@ -120,10 +118,7 @@ namespace SAPStudio.TimeCodeOutPut
                 actN = n - videosBound[clipNum - 1];
             }
 
-            VideoFrame srcFrame = null;
-            srcFrame = videos[clipNum].GetFrame(actN, env);
-
-            return srcFrame;
+            return videos[clipNum].GetFrame(actN, env);
         }
 
         private int getClipNumbyN(int n)
